@@ -165,6 +165,12 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 Utils.CloseDocumentsByFileNames(ExportViewModel.DocsShouldBeClosed);
                 Utils.DeleteTempDwgFiles();
 
+                // The progress window waits for this after its Cancel button.
+                if (_viewModel.CanceledByUser)
+                {
+                    ExportViewModel.PregressInfo.NotifyCloseProgressWindow();
+                }
+
                 Utils.WriteLog(string.Format("--- Export End ---"));
             }
         }
@@ -474,7 +480,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             }
             else
             {
-                ExportPaperLayoutToDwg(destDwg, savedDwgFormat);
+                ExportPaperLayoutToDwg(destDwg, (ViewModelEnum.DwgVersion)savedDwgFormat);
             }
             // The paper-layout result is not checked, so this branch always returns true.
             return true;
@@ -632,7 +638,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                     //after re-open doc, we should set to modelspace again
                     Utils.SwitchCurDocToModelSpace();
                 }
-                Utils.WblockObjectsToNewDb(destDwgFile, savedDwgFormat);
+                Utils.WblockObjectsToNewDb(destDwgFile, (ViewModelEnum.DwgVersion)savedDwgFormat);
             }
             else
             {

@@ -5,11 +5,9 @@ using System.Windows;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using AcApEd = Autodesk.AutoCAD.EditorInput;
 using AcApDb = Autodesk.AutoCAD.DatabaseServices;
 using AcApSm = Autodesk.AutoCAD.ApplicationServices;
 using AcCol  = Autodesk.AutoCAD.Colors;
-using AcGi   = Autodesk.AutoCAD.GraphicsInterface;
 using AcBrx  = Autodesk.AutoCAD.Runtime;
 using AcGe   = Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.AeccExportToDwgDgn.ViewModel;
@@ -661,6 +659,11 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                             WriteExceptionLog("GetXrefNamesAndBind db.BindXrefs", Bindx);
                         }
                         tr.Commit();
+                    }
+                    // The bound xrefs' block references are broken up too when asked.
+                    if (bExplode)
+                    {
+                        ExplodeXrefBlockRefernces(lstXrefNames);
                     }
                 }
             }

@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using Autodesk.Civil.AeccExportToDwgDgn.Source;
 using Autodesk.Civil.AeccExportToDwgDgn.ViewModel;
-using Autodesk.Civil.Land;
-using Autodesk.Civil.Land.Utility;
 using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.Civil.AeccExportToDwgDgn.ViewModel

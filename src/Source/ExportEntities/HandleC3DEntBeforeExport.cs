@@ -4,9 +4,7 @@ using System.Linq;
 
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.Civil.DataShortcuts;
 using Autodesk.Civil.AeccExportToDwgDgn.ViewModel;
 
 namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
