@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Windows;
 using Autodesk.Aecc;
 
 [assembly: AssemblyTitle("AeccExportToDwgDgn")]
@@ -14,6 +13,6 @@ using Autodesk.Aecc;
 [assembly: AssemblyFileVersion(AssemblyInformation.FileVersion)]
 [assembly: AssemblyInformationalVersion(AssemblyInformation.ProductVersion)]
 
-// The RowExpander style is in Themes/Generic.xaml of this assembly.
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+// No ThemeInfo: an assembly attribute of a WPF type stops Mono, where the tests run, from reading
+// InternalsVisibleTo. LayoutsSelection.xaml merges Themes/Generic.xaml instead.
 [assembly: InternalsVisibleTo("AeccExportToDwgDgn.Tests")]

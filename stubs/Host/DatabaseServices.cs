@@ -300,7 +300,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class SymbolTableRecord : DBObject
     {
-        public string Name { get; internal set; }
+        private string _name = string.Empty;
+
+        public string Name
+        {
+            get { return _name; }
+            internal set { _name = value; }
+        }
     }
 
     public class BlockTableRecord : SymbolTableRecord, IEnumerable
