@@ -9,7 +9,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
     /// export setup named by the section; each of its lines maps a colour-book colour, keyed
     /// "book|:colour", to a colour index:
     ///   [Standard]
-    ///   AutoCAD Color Book|:17-1 Road Yellow=2
+    ///   Color book name|:17-1 Road Yellow=2
     /// The [EXPORTSECTION] that the export writes into the same file is no setup. Lines starting
     /// with ';' are comments.
     /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Autodesk.Civil.AeccExportToDwgDgn.Source
@@ -9,7 +10,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
     /// </summary>
     internal class MsApi
     {
-        private const string ProgId = "MicroStationDGN.Application";
+        /// <summary>The COM class name: the interop library's name, then the class.</summary>
+        private static readonly string ProgId = typeof(Bentley.Interop.MicroStationDGN.Application).Namespace.Split('.').Last() + ".Application";
 
         internal Bentley.Interop.MicroStationDGN.Application pApp;
 

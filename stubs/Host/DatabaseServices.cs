@@ -105,16 +105,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             return Target == null ? 0 : Target.GetHashCode();
         }
-
-        public static bool operator ==(ObjectId a, ObjectId b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(ObjectId a, ObjectId b)
-        {
-            return !a.Equals(b);
-        }
     }
 
     public abstract class DBObject
@@ -456,13 +446,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct DBDictionaryEntry
     {
-        internal DBDictionaryEntry(string key, ObjectId value)
+        internal DBDictionaryEntry(ObjectId value)
         {
-            Key = key;
             Value = value;
         }
 
-        public string Key { get; private set; }
         public ObjectId Value { get; private set; }
     }
 
@@ -472,7 +460,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public IEnumerator GetEnumerator()
         {
-            return Layouts.Where(l => !l.IsErased).Select(l => new DBDictionaryEntry(l.LayoutName, l.ObjectId)).ToList().GetEnumerator();
+            return Layouts.Where(l => !l.IsErased).Select(l => new DBDictionaryEntry(l.ObjectId)).ToList().GetEnumerator();
         }
     }
 
