@@ -72,14 +72,14 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
             }
         }
 
-        internal static void SaveCurDocAs(string fileName)
+        internal static bool SaveCurDocAs(string fileName)
         {
-            CurDatabase.SaveAs(fileName, DwgVersion.Current);
+            return Utils.SaveToDwg(CurDatabase, fileName, ViewModelEnum.DwgVersion.Current);
         }
 
-        internal static void SaveCurDoc()
+        internal static bool SaveCurDoc()
         {
-            CurDatabase.SaveAs(CurDatabase.Filename, DwgVersion.Current);
+            return SaveCurDocAs(CurDatabase.Filename);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 
 namespace Autodesk.Civil.AeccExportToDwgDgn.Source
@@ -7,7 +6,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
     /// Loads an assembly from a path outside the application's folder, such as the DGN program's
     /// interop assembly. A failed load is logged and gives null.
     /// </summary>
-    internal class ProxyDomain : MarshalByRefObject
+    internal class ProxyDomain
     {
         internal Assembly LoadAssembly(string assemblyPath)
         {

@@ -59,12 +59,11 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
         /// </summary>
         internal static DBObjectCollection ExplodePointBlockReferenceLevel1(Transaction tr, BlockTableRecord btr, BlockReference blockRef)
         {
-            DBObjectCollection pieces = new DBObjectCollection();
             if (blockRef == null)
             {
-                return pieces;
+                return new DBObjectCollection();
             }
-            blockRef.Explode(pieces);
+            DBObjectCollection pieces = Utils.ExplodeEntityAtCurDB(blockRef.ObjectId);
             foreach (DBObject piece in pieces)
             {
                 btr.AppendEntity((Entity)piece);
