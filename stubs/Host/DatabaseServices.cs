@@ -149,7 +149,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly string _dxfName;
         internal string Layer = "0";
         internal List<Entity> Pieces = new List<Entity>();
-        internal Dictionary<string, string> Extra = new Dictionary<string, string>();
 
         internal Entity(string dxfName)
         {
@@ -195,7 +194,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Entity copy = (Entity)MemberwiseClone();
             copy.Owner = null;
             copy.Pieces = Pieces.Select(p => p.Clone()).ToList();
-            copy.Extra = new Dictionary<string, string>(Extra);
             return copy;
         }
     }
@@ -502,53 +500,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DBObjectCollection : IEnumerable
+    /// <summary>A list of objects or ids, enumerated as it was when enumeration began.</summary>
+    public class HostCollection<T> : IEnumerable
     {
-        private readonly List<DBObject> _items = new List<DBObject>();
+        private readonly List<T> _items = new List<T>();
 
         public int Count
         {
             get { return _items.Count; }
         }
 
-        public DBObject this[int index]
+        public T this[int index]
         {
             get { return _items[index]; }
         }
 
-        public int Add(DBObject value)
+        public int Add(T value)
         {
             _items.Add(value);
             return _items.Count - 1;
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return _items.ToList().GetEnumerator();
-        }
-    }
-
-    public class ObjectIdCollection : IEnumerable, IDisposable
-    {
-        private readonly List<ObjectId> _items = new List<ObjectId>();
-
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
-        public ObjectId this[int index]
-        {
-            get { return _items[index]; }
-        }
-
-        public int Add(ObjectId value)
-        {
-            _items.Add(value);
-            return _items.Count - 1;
-        }
-
-        public int IndexOf(ObjectId value)
+        public int IndexOf(T value)
         {
             return _items.IndexOf(value);
         }
@@ -557,7 +530,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             return _items.ToList().GetEnumerator();
         }
+    }
 
+    public class DBObjectCollection : HostCollection<DBObject>
+    {
+    }
+
+    public class ObjectIdCollection : HostCollection<ObjectId>, IDisposable
+    {
         public void Dispose()
         {
         }

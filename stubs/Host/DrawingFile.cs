@@ -16,7 +16,7 @@
 //   layout     Layout1  *Paper_Space
 //
 // Entity fields: layer, color (see Color), linetype, lineweight, plotstyle, transparency,
-// visible=0, block and pos for an INSERT; any other key=value is kept as it is.
+// visible=0, block and pos for an INSERT or POINT.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -158,11 +158,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             string transparency = Value(values, "transparency", "bylayer");
             entity.Transparency = transparency == "bylayer" ? new Transparency() : new Transparency(byte.Parse(transparency));
             entity.Visible = Value(values, "visible", "1") != "0";
-            string[] known = { "layer", "color", "linetype", "lineweight", "plotstyle", "transparency", "visible", "block", "pos" };
-            foreach (KeyValuePair<string, string> pair in values.Where(v => !known.Contains(v.Key)))
-            {
-                entity.Extra[pair.Key] = pair.Value;
-            }
             return entity;
         }
 
@@ -185,7 +180,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 fields.Add("pos=" + point.Position);
             }
-            fields.AddRange(entity.Extra.Select(pair => pair.Key + "=" + pair.Value));
             writer.WriteLine(string.Join("\t", fields));
             foreach (Entity piece in entity.Pieces)
             {
