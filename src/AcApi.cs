@@ -1,6 +1,7 @@
 using System;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Interop;
 using Autodesk.Civil.AeccExportToDwgDgn.Source;
 using Autodesk.Civil.AeccExportToDwgDgn.ViewModel;
 
@@ -77,9 +78,10 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
             return Utils.SaveToDwg(CurDatabase, fileName, ViewModelEnum.DwgVersion.Current);
         }
 
-        internal static bool SaveCurDoc()
+        /// <summary>Saves the current drawing in its own format, through its COM object.</summary>
+        internal static void SaveCurDoc()
         {
-            return SaveCurDocAs(CurDatabase.Filename);
+            ((IAcadDocument)CurDoc.GetAcadDocument()).Save();
         }
     }
 }

@@ -23,7 +23,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         /// <summary>
         /// DWGTITLED and DBMOD come from the active document; LOCALROOTPREFIX and DGNMAPPINGPATH
-        /// from the environment variables of the same names.
+        /// from the environment variables of the same names, else the stand-in's folder under the
+        /// user's local application data.
         /// </summary>
         public static object GetSystemVariable(string name)
         {
@@ -36,7 +37,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
                     return (short)(doc != null && doc.Database.Modified ? 1 : 0);
                 case "LOCALROOTPREFIX":
                 case "DGNMAPPINGPATH":
-                    return Environment.GetEnvironmentVariable(name.ToUpperInvariant()) ?? string.Empty;
+                    return Environment.GetEnvironmentVariable(name.ToUpperInvariant())
+                        ?? Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CadHostStandIn")).FullName;
                 default:
                     throw new ArgumentException("Unknown system variable " + name);
             }
@@ -107,7 +109,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         /// <summary>
         /// The document's COM object. There is no COM here: a transparent proxy answers any
-        /// interface cast, Save saves the drawing and SendCommand runs the commands at once.
+        /// interface cast, Save saves the drawing in its own version and SendCommand runs the
+        /// commands at once.
         /// </summary>
         public static object GetAcadDocument(this Document doc)
         {
@@ -144,7 +147,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 }
                 else if (call.MethodName == "Save")
                 {
-                    _doc.Database.SaveAs(_doc.Database.Filename, DwgVersion.Current);
+                    _doc.Database.SaveAs(_doc.Database.Filename, _doc.Database.Version);
                 }
                 return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
             }

@@ -81,12 +81,19 @@ namespace Autodesk.Civil.AeccUiMgd
     {
         private static string _savedUcs = "World";
 
-        /// <summary>Writes a copy of the drawing whose model-space civil objects are replaced by their pieces.</summary>
+        /// <summary>
+        /// Writes a copy of the drawing, in World UCS, with its xrefs handled as the option names
+        /// and its model-space civil objects replaced by their pieces. The source's UCS is kept
+        /// for SetUCSToCurDoc.
+        /// </summary>
         public static bool ConvertC3DToACAD(string sourceFile, string destFile, Enum xrefOption, ExportSaveFormat format, out string defaultDwgFormat)
         {
             Database db = new Database(false, true);
             db.ReadDwgFile(sourceFile, FileShare.Read, false, null);
             defaultDwgFormat = db.Version.ToString();
+            _savedUcs = db.Ucs;
+            db.Ucs = "World";
+            HandleXrefs(db, xrefOption.ToString());
             BlockTableRecord modelSpace = db.ModelSpace;
             foreach (Entity entity in modelSpace.Live.Where(e => e.DxfName.StartsWith("AECC_")))
             {
@@ -95,6 +102,38 @@ namespace Autodesk.Civil.AeccUiMgd
             }
             db.SaveAs(destFile, ToDwgVersion(format));
             return true;
+        }
+
+        /// <summary>
+        /// Ignore leaves the xrefs; Detach removes them; Bind* binds them, and *Explode then
+        /// explodes their references in model space.
+        /// </summary>
+        private static void HandleXrefs(Database db, string option)
+        {
+            List<BlockTableRecord> xrefs = db.XrefBlocks.ToList();
+            if (option == "Detach")
+            {
+                xrefs.ForEach(xref => db.DetachXref(xref.ObjectId));
+            }
+            else if (option.StartsWith("Bind"))
+            {
+                ObjectIdCollection ids = new ObjectIdCollection();
+                xrefs.ForEach(xref => ids.Add(xref.ObjectId));
+                db.BindXrefs(ids, option.Contains("Insert"));
+                if (option.EndsWith("Explode"))
+                {
+                    foreach (BlockReference reference in db.ModelSpace.Live.OfType<BlockReference>().Where(r => xrefs.Any(x => x.Name == r.BlockName)))
+                    {
+                        DBObjectCollection pieces = new DBObjectCollection();
+                        reference.Explode(pieces);
+                        foreach (Entity piece in pieces)
+                        {
+                            db.ModelSpace.AppendEntity(piece);
+                        }
+                        reference.Erase();
+                    }
+                }
+            }
         }
 
         public static void ReadUCSForCurDoc()

@@ -173,7 +173,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { return (BlockTableRecord)Blocks.Find(BlockTableRecord.ModelSpace); }
         }
 
-        private IEnumerable<BlockTableRecord> XrefBlocks
+        internal IEnumerable<BlockTableRecord> XrefBlocks
         {
             get { return Blocks.Records.OfType<BlockTableRecord>().Where(b => !b.IsErased && b.XrefPath != null).ToList(); }
         }
