@@ -155,7 +155,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
             }
             FileInfo fileInfo = new FileInfo(eachNewFilePath);
             var fileConflictsInfoWindow = new FileConflictsTaskDialog(eachNewFilePath,
-                                      fileInfo.Length.ToString() + "Byte",
+                                      (fileInfo.Exists ? fileInfo.Length : 0).ToString() + "Byte",
                                       fileInfo.LastWriteTime.ToString(),
                                       resolvedNameOfExportingFile,
                                       true);
@@ -174,11 +174,14 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
 
           switch (fileConflictsOption)
           {
-            // Both answers only clear this entry. The loop still goes on to the next conflict.
+            // Only this entry is cleared. The loop still goes on to the next conflict.
             case FileConflictsTaskDialog.FileConflictsOption.DonotExport:
-            case FileConflictsTaskDialog.FileConflictsOption.CancelExport:
               Utils.OriginalNameResolvedName_Map[eachNewFilePath] = string.Empty;
               break;
+            // Nothing is exported.
+            case FileConflictsTaskDialog.FileConflictsOption.CancelExport:
+              this.IsEnabled = true;
+              return;
             case FileConflictsTaskDialog.FileConflictsOption.ExportAndReplace:
               Utils.OriginalNameResolvedName_Map[eachNewFilePath] = eachNewFilePath;
               break;
@@ -238,8 +241,13 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
           this.ExportCommand.Execute(sender);
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        Utils.WriteExceptionLog("Export_Click", ex);
+        this.CloseProgressWindow();
+        System.Windows.Forms.MessageBox.Show(ex.Message, Properties.Resources.STRING_EXPORT_CIVIL_3D_DRAWING,
+            System.Windows.Forms.MessageBoxButtons.OK,
+            System.Windows.Forms.MessageBoxIcon.Error);
       }
       finally
       {

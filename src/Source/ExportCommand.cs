@@ -864,7 +864,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             DgnMappingSetup dgnMappingSelected = GetSelectedDgnMappingSetup(SelectedDgnMappingSetup);
             try
             {
-                Database db = Utils.GetDbByReadDwgFile(sDwgFile);
+                using Database db = Utils.GetDbByReadDwgFile(sDwgFile);
                 if (db == null)
                 {
                     return false;
@@ -960,7 +960,6 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 // The result is saved under a new temp name, so the input DWG is never
                 // overwritten.
                 Utils.SaveToDwg(db, outputDwgFile, ViewModelEnum.DwgVersion.AutoCAD2007);
-                db.Dispose();
             }
             catch (System.Exception ex)
             {
@@ -1314,7 +1313,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
                     ExportLayoutEngine exportLayoutEngine = ExportLayoutEngine.Instance();
                     // The layout name read above is used to pick the layout to export.
-                    Database dbCopy = exportLayoutEngine.ExportLayout(LayoutManager.Current.GetLayoutId(currentLayoutName));
+                    using Database dbCopy = exportLayoutEngine.ExportLayout(LayoutManager.Current.GetLayoutId(currentLayoutName));
                     bRet = Utils.SaveToDwg(dbCopy, filePath, version);
                 }
                 finally

@@ -488,9 +488,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
                             string xrefName = xRefNode.Name;
                             AcDb.BlockTableRecord xBTRxRef = (AcDb.BlockTableRecord)tr.GetObject(xRefNode.BlockTableRecordId, AcDb.OpenMode.ForRead);
-                            // Only references whose database file ends in ".dwg" are detached;
-                            // other nodes stay in the graph.
-                            string fileName = xBTRxRef.GetXrefDatabase(true).Filename;
+                            // Only references whose database file ends in ".dwg", in any case,
+                            // are detached; other nodes stay in the graph.
+                            string fileName = xBTRxRef.GetXrefDatabase(true).Filename.ToLower();
                             if (fileName.EndsWith(DwgFileSuffix))
                             {
                                 AcDb.ObjectId xRefId = xRefNode.BlockTableRecordId;
@@ -525,62 +525,59 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             List<string> lstXrefNames = new List<string>();
             using (acDoc.LockDocument())
             {
-                using (acCurDb)
+                using (tr)
                 {
-                    using (tr)
+
+                    // Get the current(Model Space) block table record and database
+                    AcDb.BlockTable acBlkTbl;
+                    acBlkTbl = (AcDb.BlockTable)tr.GetObject(
+                                                       acCurDb.BlockTableId,
+                                                       AcDb.OpenMode.ForRead,
+                                                       false
+                                                       );
+                    AcDb.BlockTableRecord acModelBlkTblRec;
+                    acModelBlkTblRec = (AcDb.BlockTableRecord)tr.GetObject(acBlkTbl[AcDb.BlockTableRecord.ModelSpace],
+                                                            AcDb.OpenMode.ForRead);
+
+                    //It is necessary to check if a Xref is attached or not before any action.
+                    AcDb.XrefStatus nXRefStatus = acModelBlkTblRec.XrefStatus;
+
+                    // Calling this method synchronously will preserve any previous
+                    // ApplyPartialOpenSettings calls and "FullyOpen" will restore
+                    //  Externally Referenced objects.
+                    acCurDb.ResolveXrefs(true, false);
+
+                    // Making Sure XRef's are reported..
+                    AcDb.XrefGraph xRefGraph = acCurDb.GetHostDwgXrefGraph(false);
+
+                    //By design the first node (0 index) is the drawing itself. 
+                    int numNodesInTree = xRefGraph.NumNodes;
+                    // Starts at 1 because node 0 of the graph is the host drawing.
+                    for (int nX = 1; nX < numNodesInTree; nX++)
                     {
+                        AcDb.XrefGraphNode xRfNode = xRefGraph.GetXrefNode(nX);
 
-                        // Get the current(Model Space) block table record and database
-                        AcDb.BlockTable acBlkTbl;
-                        acBlkTbl = (AcDb.BlockTable)tr.GetObject(
-                                                           acCurDb.BlockTableId,
-                                                           AcDb.OpenMode.ForRead,
-                                                           false
-                                                           );
-                        AcDb.BlockTableRecord acModelBlkTblRec;
-                        acModelBlkTblRec = (AcDb.BlockTableRecord)tr.GetObject(acBlkTbl[AcDb.BlockTableRecord.ModelSpace],
-                                                                AcDb.OpenMode.ForRead);
-
-                        //It is necessary to check if a Xref is attached or not before any action.
-                        AcDb.XrefStatus nXRefStatus = acModelBlkTblRec.XrefStatus;
-
-                        // Calling this method synchronously will preserve any previous
-                        // ApplyPartialOpenSettings calls and "FullyOpen" will restore
-                        //  Externally Referenced objects.
-                        acCurDb.ResolveXrefs(true, false);
-
-                        // Making Sure XRef's are reported..
-                        AcDb.XrefGraph xRefGraph = acCurDb.GetHostDwgXrefGraph(false);
-
-                        //By design the first node (0 index) is the drawing itself. 
-                        int numNodesInTree = xRefGraph.NumNodes;
-                        // Starts at 1 because node 0 of the graph is the host drawing.
-                        for (int nX = 1; nX < numNodesInTree; nX++)
+                        AcDb.BlockTableRecord bTRecord = (AcDb.BlockTableRecord)tr.GetObject(xRfNode.BlockTableRecordId, AcDb.OpenMode.ForRead);
+                        string xrefName = xRfNode.Name;
+                        if (xRfNode.XrefStatus == AcDb.XrefStatus.Resolved &&
+                                xRfNode.IsNested == false)
                         {
-                            AcDb.XrefGraphNode xRfNode = xRefGraph.GetXrefNode(nX);
+                            System.String sBlockPath = bTRecord.GetXrefDatabase(true).Filename.ToLower();
+                            // Only top-level, resolved references whose file ends in ".dwg"
+                            // are counted. The path is lowercased so ".DWG" also matches.
+                            if (sBlockPath.EndsWith(DwgFileSuffix))
+                                lstXrefNames.Add(xrefName);
+                        }
+                        else if (xRfNode.XrefStatus != AcDb.XrefStatus.NotAnXref &&
+                                xRfNode.XrefStatus != AcDb.XrefStatus.Resolved) //it is in a unresolved Xref(Xref missing)
+                        {
 
-                            AcDb.BlockTableRecord bTRecord = (AcDb.BlockTableRecord)tr.GetObject(xRfNode.BlockTableRecordId, AcDb.OpenMode.ForRead);
-                            string xrefName = xRfNode.Name;
-                            if (xRfNode.XrefStatus == AcDb.XrefStatus.Resolved &&
-                                    xRfNode.IsNested == false)
-                            {
-                                System.String sBlockPath = bTRecord.GetXrefDatabase(true).Filename.ToLower();
-                                // Only top-level, resolved references whose file ends in ".dwg"
-                                // are counted. The path is lowercased so ".DWG" also matches.
-                                if (sBlockPath.EndsWith(DwgFileSuffix))
-                                    lstXrefNames.Add(xrefName);
-                            }
-                            else if (xRfNode.XrefStatus != AcDb.XrefStatus.NotAnXref &&
-                                    xRfNode.XrefStatus != AcDb.XrefStatus.Resolved) //it is in a unresolved Xref(Xref missing)
-                            {
+                            // Listing names has a side effect: references in any state other
+                            // than resolved or not-an-xref are detached here.
+                            acCurDb.DetachXref(xRfNode.BlockTableRecordId);
+                        }
+                    } //end of for loop		
 
-                                // Listing names has a side effect: references in any state other
-                                // than resolved or not-an-xref are detached here.
-                                acCurDb.DetachXref(xRfNode.BlockTableRecordId);
-                            }
-                        } //end of for loop		
-
-                    }
                 }
             }
             return lstXrefNames;
@@ -1237,13 +1234,13 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             string installKeyName, string exeName, string regKeyName)
         {
             RegistryKey localMachine = Registry.LocalMachine;
-            RegistryKey currentKey = localMachine.OpenSubKey(regKeyName);
+            using RegistryKey currentKey = localMachine.OpenSubKey(regKeyName);
             if (currentKey != null)
             {
                 string[] subKeyNames = currentKey.GetSubKeyNames();
                 foreach (string subKey in subKeyNames)
                 {
-                    RegistryKey currentUserKey = currentKey.OpenSubKey(subKey);
+                    using RegistryKey currentUserKey = currentKey.OpenSubKey(subKey);
                     object productName = currentUserKey.GetValue(microProductKeyName);
                     if (productName != null && productName.ToString().Contains(microProductKeyValue))
                     {
@@ -1251,6 +1248,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                         object installValue = currentUserKey.GetValue(installKeyName);
                         if (installValue != null)
                             driveName = installValue.ToString();
+                        // An entry with no install location has no folder to search.
+                        if (string.IsNullOrWhiteSpace(driveName))
+                            continue;
                         DirectoryInfo dir = new DirectoryInfo(driveName);
                         // Searches recursively under the install location and returns the first
                         // file whose name matches exactly.
@@ -1305,7 +1305,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
         {
             try
             {
-                foreach (Process p in Process.GetProcessesByName("ustation.exe"))
+                foreach (Process p in Process.GetProcessesByName("ustation"))
                 {
                     string sFilePath = "";
                     try

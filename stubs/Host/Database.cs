@@ -23,6 +23,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal string Ucs = "World";
         internal DwgVersion Version = DwgVersion.Current;
         internal bool Modified;
+        private bool _disposed;
 
         /// <summary>
         /// A default drawing has layer 0, the Continuous linetype, the Standard text style, model
@@ -52,9 +53,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool MsLtScale { get; set; }
         public double Ltscale { get; set; }
 
+        /// <summary>A disposed database can't be used any more.</summary>
         public TransactionManager TransactionManager
         {
-            get { return _transactions; }
+            get
+            {
+                if (_disposed)
+                {
+                    throw new ObjectDisposedException("Database");
+                }
+                return _transactions;
+            }
         }
 
         public ObjectContextManager ObjectContextManager
@@ -166,6 +175,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Dispose()
         {
+            _disposed = true;
         }
 
         internal BlockTableRecord ModelSpace

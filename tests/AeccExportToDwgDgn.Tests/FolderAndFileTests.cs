@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Civil.AeccExportToDwgDgn.Source;
+using Microsoft.Win32;
 using Xunit;
 
 namespace AeccExportToDwgDgn.Tests
@@ -74,6 +75,31 @@ namespace AeccExportToDwgDgn.Tests
                 Utils.DeleteTempDwgFiles();
 
                 Assert.All(files, file => Assert.False(File.Exists(file)));
+            }
+        }
+
+        [Fact]
+        public void DgnProgramIsFoundUnderTheInstallLocationOfItsEntry()
+        {
+            string keyName = @"SOFTWARE\AeccExportToDwgDgnTests\" + Guid.NewGuid().ToString("N");
+            using (Drawings drawings = new Drawings())
+            using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(keyName + @"\Entry"))
+            {
+                try
+                {
+                    string exe = string.Empty;
+                    entry.SetValue("DisplayName", "MicroStation");
+                    Assert.False(Utils.FindMicrostationLocation(ref exe, "DisplayName", "MicroStation", "InstallLocation", "ustation.exe", keyName));
+
+                    string program = drawings.Write(Path.Combine("bin", "ustation.exe"));
+                    entry.SetValue("InstallLocation", drawings.Folder);
+                    Assert.True(Utils.FindMicrostationLocation(ref exe, "DisplayName", "MicroStation", "InstallLocation", "ustation.exe", keyName));
+                    Assert.Equal(program, exe);
+                }
+                finally
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(keyName);
+                }
             }
         }
 

@@ -247,6 +247,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
 
                 using (Transaction curTr = m_tr)
                 {
+                    m_bt = m_tr.GetObject(m_dbCur.BlockTableId, OpenMode.ForRead) as BlockTable;
                     m_btr = m_tr.GetObject(m_bt[BlockTableRecord.ModelSpace],
                                            OpenMode.ForWrite) as BlockTableRecord;
 
@@ -350,8 +351,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
 
                 if (eraseOldEntity)
                 {
-                    dbObj.UpgradeOpen();
-                    dbObj.Erase();
+                    // The object was collected in an earlier transaction, so it is opened again here.
+                    dbObj.ObjectId.GetObject(OpenMode.ForWrite).Erase();
                 }
             }
         }
