@@ -81,7 +81,7 @@ namespace AeccExportToDwgDgn.Tests
         [Fact]
         public void DgnProgramIsFoundUnderTheInstallLocationOfItsEntry()
         {
-            string keyName = @"SOFTWARE\AeccExportToDwgDgnTests\" + Guid.NewGuid().ToString("N");
+            string keyName = @"SOFTWARE\AeccExportToDwgDgnTests";
             using (Drawings drawings = new Drawings())
             using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(keyName + @"\Entry"))
             {
