@@ -40,7 +40,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
         internal const string TxtFileSuffix = @".txt";
         private const double MinPrintTimeSpan = 0.5;
         private const string standardLower = "standard";
-        private const int _alterDwgingNum = 200;
+        private const int ManyDrawingsAlertCount = 200;
         private const int ManyFilesDialogNoResult = 1002;
 
         private static readonly bool ShowLog = false;
@@ -284,15 +284,15 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
         internal static string GetNotExistingTempDwgFile(string sourceDwgFile)
         {
-            string curFile = Path.GetDirectoryName(sourceDwgFile);
-            if (!curFile.EndsWith(@"\"))
-                curFile += @"\";
+            string curFolder = Path.GetDirectoryName(sourceDwgFile);
+            if (!curFolder.EndsWith(@"\"))
+                curFolder += @"\";
 
             string fileName = "TBD-" + Path.GetFileNameWithoutExtension(sourceDwgFile) + "-" + Path.GetRandomFileName();
             // GetRandomFileName returns a name with a dot, so its extension part is removed.
             // Example: "TBD-Site-k3m2x9qa.b7d" becomes "TBD-Site-k3m2x9qa".
             fileName = Path.GetFileNameWithoutExtension(fileName);
-            string fileNameBase = curFile + fileName;
+            string fileNameBase = curFolder + fileName;
             string tempFile = fileNameBase + DwgFileSuffix;
 
             int i = 0;
@@ -306,10 +306,10 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
         internal static string GetNotExistingTxtFile(string sourceDwgFile)
         {
-            string curFile = Path.GetDirectoryName(sourceDwgFile) + @"\";
+            string curFolder = Path.GetDirectoryName(sourceDwgFile) + @"\";
             string fileName = "TBD-" + Path.GetFileNameWithoutExtension(sourceDwgFile) + "-" + Path.GetRandomFileName();
             fileName = Path.GetFileNameWithoutExtension(fileName);
-            string fileNameBase = curFile + fileName;
+            string fileNameBase = curFolder + fileName;
             string txtFile = fileNameBase + TxtFileSuffix;
 
             int i = 0;
@@ -778,8 +778,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                         {
                             // Looks up by the name stored before the rename; entries before i
                             // already hold new names, but entry i still holds its old one.
-                            var sbb_ = sCBase[arrNames[i]].GetObject(AcDb.OpenMode.ForWrite) as Civil.DatabaseServices.Styles.StyleBase;
-                            string newName = sbb_.Name + suffix;
+                            var style = sCBase[arrNames[i]].GetObject(AcDb.OpenMode.ForWrite) as Civil.DatabaseServices.Styles.StyleBase;
+                            string newName = style.Name + suffix;
                             // Appends the suffix again until the name is unique in this
                             // collection. Example: "A" with suffix "_x", when "A_x" already
                             // exists, becomes "A_x_x".
@@ -787,7 +787,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                             {
                                 newName += suffix;
                             }
-                            sbb_.Name = newName;
+                            style.Name = newName;
                             arrNames[i] = newName;
                         }
                         catch (System.Exception ex)
@@ -945,7 +945,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
         }
 
         [HandleProcessCorruptedStateExceptions, SecurityCritical]
-        internal static ExportLayoutsViewModel viewModel_EventBuildLayoutsTree(ExportViewModel vm, string sourceFolder, bool includeSubFolders, bool includeSheets, ref bool selectAnotherSourceFolder)
+        internal static ExportLayoutsViewModel GetFolderLayouts(ExportViewModel vm, string sourceFolder, bool includeSubFolders, bool includeSheets, ref bool selectAnotherSourceFolder)
         {
             ExportLayoutsViewModel info = new ExportLayoutsViewModel();
             List<ExportTreeViewItem> lstExportLayouts = new List<ExportTreeViewItem>();
@@ -989,7 +989,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 				}
 				catch (System.Exception ex)
 				{
-					WriteExceptionLog("viewModel_EventBuildLayoutsTree", ex);
+					WriteExceptionLog("GetFolderLayouts", ex);
 				}
 
 			}
@@ -1123,12 +1123,12 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 {
                     AcDb.ObjectId id = item.Value;
 
-                    AcDb.Layout ayl = tm.GetObject(id, AcDb.OpenMode.ForRead) as AcDb.Layout;
-                    if (ayl != null)
+                    AcDb.Layout dbLayout = tm.GetObject(id, AcDb.OpenMode.ForRead) as AcDb.Layout;
+                    if (dbLayout != null)
                     {
-                        ExportTreeViewItem childLayout = new ExportTreeViewItem(ayl.LayoutName, vm.GetLayoutName(ayl.LayoutName),
+                        ExportTreeViewItem childLayout = new ExportTreeViewItem(dbLayout.LayoutName, vm.GetLayoutName(dbLayout.LayoutName),
                             filePath);
-                        childLayout.IsModelSpace = ayl.ModelType;
+                        childLayout.IsModelSpace = dbLayout.ModelType;
                         if (childLayout.IsModelSpace)
                             modelSpaceLayout = childLayout;
                         else if (includeSheets)
@@ -1162,15 +1162,15 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                     {
                         if (!_loadMicroStationDGNAssembly)
                         {
-                            var ufi = new FileInfo(exePath);
-                            var dtmDotNetFilePath = ufi.DirectoryName + "\\assemblies\\bentley.interop.microstationdgn.dll";
-                            if (File.Exists(dtmDotNetFilePath))
+                            var exeFile = new FileInfo(exePath);
+                            var interopAssemblyPath = exeFile.DirectoryName + "\\assemblies\\bentley.interop.microstationdgn.dll";
+                            if (File.Exists(interopAssemblyPath))
                             {
                                 var proxyDomain = new ProxyDomain();
                                 // The interop assembly is loaded through ProxyDomain and also
                                 // copied next to the host executable.
-                                proxyDomain.LoadAssembly(dtmDotNetFilePath);
-                                CopyFileToExeFolder(dtmDotNetFilePath);
+                                proxyDomain.LoadAssembly(interopAssemblyPath);
+                                CopyFileToExeFolder(interopAssemblyPath);
                             }
                             // Set even when the assembly file is missing, so the load is not tried
                             // again.
@@ -1369,9 +1369,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             if (ExtensionApplication.mainWind == null)
                 return false;
             // Returns false with no main window, so the listing is cancelled without a prompt.
-            Uri xRef = new Uri("/AeccUiTaskDialogContent;component/TaskDialogs.xaml", UriKind.Relative);
+            Uri taskDialogsUri = new Uri("/AeccUiTaskDialogContent;component/TaskDialogs.xaml", UriKind.Relative);
 
-            var tdOptions = Autodesk.Windows.TaskDialog.CreateFromFile(xRef, "Export.ManyFilesInSourceFolder", null);
+            var tdOptions = Autodesk.Windows.TaskDialog.CreateFromFile(taskDialogsUri, "Export.ManyFilesInSourceFolder", null);
 
             var wih = new WindowInteropHelper(ExtensionApplication.mainWind);
             var tdResult = tdOptions.Show(wih.Handle);
@@ -1415,7 +1415,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                         {
                             //get source database's ModelSpaceId
                             AcDb.BlockTable bt = (AcDb.BlockTable)tr.GetObject(curDb.BlockTableId, AcDb.OpenMode.ForRead);
-                            AcDb.BlockTableRecord modelSpaceId = (AcDb.BlockTableRecord)tr.GetObject(bt[AcDb.BlockTableRecord.ModelSpace], AcDb.OpenMode.ForRead);
+                            AcDb.BlockTableRecord modelSpace = (AcDb.BlockTableRecord)tr.GetObject(bt[AcDb.BlockTableRecord.ModelSpace], AcDb.OpenMode.ForRead);
                             AcDb.SymbolTable textStyleSourceTable = (AcDb.SymbolTable)tr.GetObject(curDb.TextStyleTableId, AcDb.OpenMode.ForRead);
                             AcDb.TextStyleTableRecord textStyleSourceRecord = new AcDb.TextStyleTableRecord();
                             foreach (AcDb.ObjectId objectId in textStyleSourceTable)
@@ -1452,7 +1452,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                                 }
                             }
                             //now get all objects to copy in the wblocked memory database
-                            AcDb.LayerTable layout = (AcDb.LayerTable)tr.GetObject(curDb.LayerTableId, AcDb.OpenMode.ForRead);
+                            AcDb.LayerTable layerTable = (AcDb.LayerTable)tr.GetObject(curDb.LayerTableId, AcDb.OpenMode.ForRead);
                             AcDb.LayerTableRecord layerRec = null;
                             AcDb.ViewTable viewReps = (AcDb.ViewTable)tr.GetObject(curDb.ViewTableId, AcDb.OpenMode.ForRead);
                             // Switches the source drawing to model space so the current viewport
@@ -1514,9 +1514,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                             removeAnnotationScales(blkDb);
                             setCurrrentAnnotationScale(blkDb, curScale);
                             
-                            foreach (AcDb.ObjectId idand in modelSpaceId)
+                            foreach (AcDb.ObjectId entityId in modelSpace)
                             {
-                                AcDb.Entity activeEnt = (AcDb.Entity)idand.GetObject(AcDb.OpenMode.ForRead);
+                                AcDb.Entity activeEnt = (AcDb.Entity)entityId.GetObject(AcDb.OpenMode.ForRead);
                                 layerRec = (AcDb.LayerTableRecord)activeEnt.LayerId.GetObject(AcDb.OpenMode.ForRead);
                                 bool bValid = true;
                                 // Entities on frozen, off or hidden layers, and classes whose DXF
@@ -1524,7 +1524,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                                 if (layerRec.IsFrozen || layerRec.IsOff || layerRec.IsHidden || activeEnt.ObjectId.ObjectClass.DxfName.StartsWith("AEC"))
                                     bValid = false;
                                 if (bValid )
-                                    idCol.Add(idand);
+                                    idCol.Add(entityId);
                             }
                             // Ignore keeps records that already exist in the new database, such as
                             // the adjusted Standard text style, instead of taking the source ones.
@@ -1745,8 +1745,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 return curSourceFolderDrawings;
             try
             {
-                string[] curFolders = Directory.GetFiles(sourceFolder, "*" + DwgFileSuffix, SearchOption.TopDirectoryOnly);
-                curSourceFolderDrawings.AddRange(curFolders);
+                string[] dwgFiles = Directory.GetFiles(sourceFolder, "*" + DwgFileSuffix, SearchOption.TopDirectoryOnly);
+                curSourceFolderDrawings.AddRange(dwgFiles);
                 bool hasWriteAcess = true;
                 // Write access is tested only in folders that hold drawings. A read-only folder
                 // adds no drawings.
@@ -1834,7 +1834,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             sourceDrawings.AddRange(drawingsTobeAdded);
             // The prompt appears once, when the running total first exceeds 200. The answer is
             // kept so later additions do not ask again.
-            if (_canceledByUserOnGettingAllDrawingsInFolder == null && sourceDrawings.Count > _alterDwgingNum)
+            if (_canceledByUserOnGettingAllDrawingsInFolder == null && sourceDrawings.Count > ManyDrawingsAlertCount)
             {
                 bool continueIt = IsContinueUseCurSourceFolder();
                 if (continueIt)
@@ -1979,9 +1979,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 {
                     // Up to 100 checks one second apart, about 100 seconds in total, then a fixed
                     // 3-second pause even when the process has already exited.
-                    int maxTotalMinutesWaitingMsQuit = 100;
+                    int maxSecondsWaitingMsQuit = 100;
                     int i = 0;
-                    for (; Source.Utils.IsMicrostationRunning() && i < maxTotalMinutesWaitingMsQuit; i++)
+                    for (; Source.Utils.IsMicrostationRunning() && i < maxSecondsWaitingMsQuit; i++)
                     {
                         System.Threading.Thread.Sleep(1000);
                     }

@@ -561,7 +561,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.ViewModel
             // when the scan fails.
             ExportLayoutsRawData = null;
             bool emptyOrReadOnly = false;
-            ExportLayoutsViewModel retViewModel = Utils.viewModel_EventBuildLayoutsTree(this, _sourceFolder, IncludeSubFolders, true, ref emptyOrReadOnly);
+            ExportLayoutsViewModel retViewModel = Utils.GetFolderLayouts(this, _sourceFolder, IncludeSubFolders, true, ref emptyOrReadOnly);
             if (emptyOrReadOnly && ExtensionApplication.mainWind != null)
             {
                 // An empty or read-only source folder makes the user pick the folder again, and
