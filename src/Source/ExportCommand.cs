@@ -443,7 +443,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             {
                 OAcad.IAcadDocument oAcDoc = (OAcad.IAcadDocument)doc.GetAcadDocument();
                 // The trailing newline submits the command, as if Enter were pressed.
-                oAcDoc.SendCommand("_EXPORTC3DDRAWING" + "\n");
+                oAcDoc.SendCommand(ExtensionApplication.ExportC3DCmdName + "\n");
             }
         }
 
@@ -486,7 +486,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             return true;
         }
 
-        #region F1: HandleDgnsetupsIniFile
+        #region HandleDgnsetupsIniFile
 
         private void HandleDgnsetupsIniFileBeforeExport()
         {
@@ -513,16 +513,15 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
         private static void WriteTheDgnsetupsIniFileByReplaceExportSection()
         {
-            ExportSettingsViewModel exportSettingsForDwg = new ExportSettingsViewModel();
+            ExportSettingsViewModel exportSettingsForDgn = new ExportSettingsViewModel();
             try
             {
                 string contentForExportSection = string.Empty;
                 contentForExportSection += @"[EXPORTSECTION]" + Environment.NewLine;
                 contentForExportSection += @"ExistingXRefOperation=0" + Environment.NewLine;
                 contentForExportSection += @"ExportDgnUnderlay=1" + Environment.NewLine;
-                // The first conversion-unit choice, value 0, maps to IsMasterUnits=1, and any
-                // other choice maps to 0.
-                if ((int)exportSettingsForDwg.SelectedDgnConversionUnits == 0)
+                // Master units map to IsMasterUnits=1, and any other choice maps to 0.
+                if (exportSettingsForDgn.SelectedDgnConversionUnits == ViewModelEnum.DgnConversionUnits.Master)
                 {
                     contentForExportSection += @"IsMasterUnits=1" + Environment.NewLine;
                 }
@@ -530,8 +529,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                 {
                     contentForExportSection += @"IsMasterUnits=0" + Environment.NewLine;
                 }
-                contentForExportSection += @"MappingSetupName=" + exportSettingsForDwg.SelectedDgnMappingSetup + Environment.NewLine;
-                contentForExportSection += @"SeedFileName=" + exportSettingsForDwg.SeedFile + Environment.NewLine;
+                contentForExportSection += @"MappingSetupName=" + exportSettingsForDgn.SelectedDgnMappingSetup + Environment.NewLine;
+                contentForExportSection += @"SeedFileName=" + exportSettingsForDgn.SeedFile + Environment.NewLine;
                 contentForExportSection += @"TranslationOption=2" + Environment.NewLine;
 
                 string contentForInifile = GetContentByReplaceExportSection(contentForExportSection);
@@ -610,7 +609,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
         #endregion
 
-        #region F2: ExportModelSpaceToDwg
+        #region ExportModelSpaceToDwg
 
         private static void CopyToDwgFile(Database db, string tempDwgFileBeforeFinal, string destDwgFile, ExportSaveFormat savedDwgFormat)
         {
@@ -824,7 +823,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
 
         #endregion
 
-        #region F3: ExportToDgn
+        #region ExportToDgn
 
         private static bool CheckExportToDgnFiles(string toDgnFile)
         {
@@ -1020,14 +1019,14 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             }
         }
 
-        private static void RemapAutoCADColorbookToColorindexForLayerTableRecord(DgnMappingSetup dgnMappingSelected, LayerTableRecord entity)
+        private static void RemapAutoCADColorbookToColorindexForLayerTableRecord(DgnMappingSetup dgnMappingSelected, LayerTableRecord layer)
         {
             try
             {
-                if (dgnMappingSelected != null && entity != null)
+                if (dgnMappingSelected != null && layer != null)
                 {
-                    string colorBookName = entity.Color.BookName; // e.g AutoCAD Color Book
-                    string colorName = entity.Color.ColorName; // e.g. 17-1 Road Yellow
+                    string colorBookName = layer.Color.BookName; // e.g AutoCAD Color Book
+                    string colorName = layer.Color.ColorName; // e.g. 17-1 Road Yellow
                     string colorKey = colorBookName + MAPPING_SETUP_ITEM_NAME_SEPARATOR + colorName;
 
                     if (string.IsNullOrEmpty(colorBookName) || string.IsNullOrEmpty(colorName))
@@ -1036,7 +1035,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                     }
                     if (dgnMappingSelected.DwgToDgnColors.ContainsKey(colorKey))
                     {
-                        entity.Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci,
+                        layer.Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci,
                             System.Int16.Parse(dgnMappingSelected.DwgToDgnColors[colorKey]));
                     }
                 }
@@ -1182,7 +1181,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                                 // here and restarted through a new MsApi once the file has been
                                 // edited.
                                 Utils.QuitMicroStation(msApi, true); // If MicroStation is Open then this change takes effect only after you restart MicroStation.
-                                List<string> fileContentA = new List<string>();
+                                List<string> changedContent = new List<string>();
                                 IEnumerable<string> lines = File.ReadLines(userCfg);
                                 foreach (var line in lines)
                                 {
@@ -1191,16 +1190,16 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                                     originalContentInUserCfg.Add(line);
                                     if (line.StartsWith(@"_USTN_USERNAME"))
                                     {
-                                        fileContentA.Add(string.Format(@"_USTN_USERNAME = {0}", "autodesk"));
+                                        changedContent.Add(string.Format(@"_USTN_USERNAME = {0}", "autodesk"));
                                     }
                                     else
                                     {
-                                        fileContentA.Add(line);
+                                        changedContent.Add(line);
                                     }
                                 }
                                 try
                                 {
-                                    File.WriteAllLines(userCfg, fileContentA);
+                                    File.WriteAllLines(userCfg, changedContent);
                                 }
                                 catch
                                 {
@@ -1247,8 +1246,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                     }
                 }
 
-                // The DGN version is V7 when the version setting is 0, and V8 otherwise.
-                msApi.pApp.ActiveDesignFile.SaveAs(toDgnFile, true, (int)exportSettingsForDgn.SelectedDgnVersion == 0 ? Bentley.Interop.MicroStationDGN.MsdDesignFileFormat.msdDesignFileFormatV7 : Bentley.Interop.MicroStationDGN.MsdDesignFileFormat.msdDesignFileFormatV8); // Save file under new name. True to overwrite existing file.
+                // The DGN version is V7 when V7 is chosen, and V8 otherwise.
+                msApi.pApp.ActiveDesignFile.SaveAs(toDgnFile, true, exportSettingsForDgn.SelectedDgnVersion == ViewModelEnum.DgnVersion.V7 ? Bentley.Interop.MicroStationDGN.MsdDesignFileFormat.msdDesignFileFormatV7 : Bentley.Interop.MicroStationDGN.MsdDesignFileFormat.msdDesignFileFormatV8); // Save file under new name. True to overwrite existing file.
                 Utils.QuitMicroStation(msApi, true);   // must quit microstation before delete tempfile
             }
             catch (Exception ex)
