@@ -94,7 +94,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
       /// disable self
       this.IsEnabled = false;
 
-      List<string> traitsOutputFileNames = MainWindow.traitsOutputFileNames(vm);
+      List<string> outputFileNames = MainWindow.GetOutputFileNames(vm);
 
       // Rebuilt on every export. The key is the planned output path and the value is the path to
       // write to. An empty value means that file is not exported.
@@ -102,111 +102,106 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
 
       /// check if exist dwg/dgn file with the same name in dest folder and ask the overwrite.
       /// "overwrite all" also works within the layout of Drawings
-      int inDstFileConflictCount = 0;
       List<string> dstFileConflictNames = new List<string>();
-      foreach (var dgl in traitsOutputFileNames)
+      foreach (var outputFile in outputFileNames)
       {
         // A path counts as a conflict if it exists on disk or an earlier layout in this batch
         // already claimed it. Without the ContainsValue check, two layouts with the same target
         // name would silently write one file.
-        if (File.Exists(dgl) == false && Utils.OriginalNameResolvedName_Map.ContainsValue(dgl) == false)
+        if (File.Exists(outputFile) == false && Utils.OriginalNameResolvedName_Map.ContainsValue(outputFile) == false)
         {
-          Utils.OriginalNameResolvedName_Map[dgl] = dgl;
+          Utils.OriginalNameResolvedName_Map[outputFile] = outputFile;
         }
         else
         {
-          inDstFileConflictCount++;
-          dstFileConflictNames.Add(dgl);
+          dstFileConflictNames.Add(outputFile);
         }
       }
 
       #region FileConflictsTaskDialog
-      if (true)
+      // Stays false until the user ticks the "for all" option. After that, every later conflict
+      // takes the stored option without a dialog. The stored option starts as ExportAndReplace.
+      bool fileConflictsOptionsIsEnabled = false;
+      var fileConflictsOptionForAll = FileConflictsTaskDialog.FileConflictsOption.ExportAndReplace;
+      foreach (var eachNewFilePath in dstFileConflictNames)
       {
-        // Stays false until the user ticks the "for all" option. After that, every later conflict
-        // takes the stored option without a dialog. The stored option starts as ExportAndReplace.
-        bool fileConflictsOptionsIsEnabled = false;
-        var fileConflictsOptionForAll = FileConflictsTaskDialog.FileConflictsOption.ExportAndReplace;
-        foreach (var eachNewFilePath in dstFileConflictNames)
-        {
-          var fileConflictsOption = fileConflictsOptionForAll;
+        var fileConflictsOption = fileConflictsOptionForAll;
 
-          /// `doAll` can also works within the layout of a drawing.
-          /// (`Export and replace` for file xxx.dwg,
-          /// `Export and replace for all the file`.
-          /// So fileConflictsOption.ExportAndReplace is the auto-respond
-          /// for further file xyz.dwg)
-          if (fileConflictsOptionsIsEnabled == false)
+        /// `doAll` can also works within the layout of a drawing.
+        /// (`Export and replace` for file xxx.dwg,
+        /// `Export and replace for all the file`.
+        /// So fileConflictsOption.ExportAndReplace is the auto-respond
+        /// for further file xyz.dwg)
+        if (fileConflictsOptionsIsEnabled == false)
+        {
+          string folderOfConflictedFile = Path.GetDirectoryName(eachNewFilePath);
+          string nameOfConflictedFile = Path.GetFileNameWithoutExtension(eachNewFilePath);
+          string extensionOfConflictedFile = Path.GetExtension(eachNewFilePath);
+          string resolvedNameOfExportingFile = string.Empty;
+          // Finds the first free numbered name, e.g. "A.dwg" gives "A(1).dwg", or "A(2).dwg" if
+          // "A(1).dwg" already exists. This name is only shown in the dialog as the keep-both
+          // target.
+          for (int idx = 1; idx > 0; idx++)
           {
+            resolvedNameOfExportingFile = folderOfConflictedFile + "\\" + nameOfConflictedFile + "(" + idx.ToString() + ")" + extensionOfConflictedFile;
+            if (File.Exists(resolvedNameOfExportingFile) == false)
+            {
+              break;
+            }
+          }
+          FileInfo fileInfo = new FileInfo(eachNewFilePath);
+          var fileConflictsInfoWindow = new FileConflictsTaskDialog(eachNewFilePath,
+                                    (fileInfo.Exists ? fileInfo.Length : 0).ToString() + "Byte",
+                                    fileInfo.LastWriteTime.ToString(),
+                                    resolvedNameOfExportingFile,
+                                    true);
+
+          /// Pops up a Dialog of File Conflict
+          fileConflictsOption = fileConflictsInfoWindow.ShowDialog(
+                            out fileConflictsOptionsIsEnabled);
+
+          // Remember the answer so the remaining conflicts, including other layouts of the same
+          // drawing, reuse it.
+          if (fileConflictsOptionsIsEnabled)
+          {
+            fileConflictsOptionForAll = fileConflictsOption;
+          }
+        }
+
+        switch (fileConflictsOption)
+        {
+          // Only this entry is cleared. The loop still goes on to the next conflict.
+          case FileConflictsTaskDialog.FileConflictsOption.DonotExport:
+            Utils.OriginalNameResolvedName_Map[eachNewFilePath] = string.Empty;
+            break;
+          // Nothing is exported.
+          case FileConflictsTaskDialog.FileConflictsOption.CancelExport:
+            this.IsEnabled = true;
+            return;
+          case FileConflictsTaskDialog.FileConflictsOption.ExportAndReplace:
+            Utils.OriginalNameResolvedName_Map[eachNewFilePath] = eachNewFilePath;
+            break;
+          // Computed again here because the dialog block above is skipped when the option comes
+          // from "for all".
+          case FileConflictsTaskDialog.FileConflictsOption.ExportKeepBoth:
             string folderOfConflictedFile = Path.GetDirectoryName(eachNewFilePath);
             string nameOfConflictedFile = Path.GetFileNameWithoutExtension(eachNewFilePath);
             string extensionOfConflictedFile = Path.GetExtension(eachNewFilePath);
             string resolvedNameOfExportingFile = string.Empty;
-            // Finds the first free numbered name, e.g. "A.dwg" gives "A(1).dwg", or "A(2).dwg" if
-            // "A(1).dwg" already exists. This name is only shown in the dialog as the keep-both
-            // target.
             for (int idx = 1; idx > 0; idx++)
             {
-              resolvedNameOfExportingFile = folderOfConflictedFile + "\\" + nameOfConflictedFile + "(" + idx.ToString() + ")" + extensionOfConflictedFile;
+              resolvedNameOfExportingFile =
+              folderOfConflictedFile + "\\" +
+              nameOfConflictedFile + "(" + idx.ToString() + ")" +
+              extensionOfConflictedFile;
+
               if (File.Exists(resolvedNameOfExportingFile) == false)
               {
                 break;
               }
             }
-            FileInfo fileInfo = new FileInfo(eachNewFilePath);
-            var fileConflictsInfoWindow = new FileConflictsTaskDialog(eachNewFilePath,
-                                      (fileInfo.Exists ? fileInfo.Length : 0).ToString() + "Byte",
-                                      fileInfo.LastWriteTime.ToString(),
-                                      resolvedNameOfExportingFile,
-                                      true);
-
-            /// Pops up a Dialog of File Conflict
-            fileConflictsOption = fileConflictsInfoWindow.ShowDialog(
-                              out fileConflictsOptionsIsEnabled);
-
-            // Remember the answer so the remaining conflicts, including other layouts of the same
-            // drawing, reuse it.
-            if (fileConflictsOptionsIsEnabled)
-            {
-              fileConflictsOptionForAll = fileConflictsOption;
-            }
-          }
-
-          switch (fileConflictsOption)
-          {
-            // Only this entry is cleared. The loop still goes on to the next conflict.
-            case FileConflictsTaskDialog.FileConflictsOption.DonotExport:
-              Utils.OriginalNameResolvedName_Map[eachNewFilePath] = string.Empty;
-              break;
-            // Nothing is exported.
-            case FileConflictsTaskDialog.FileConflictsOption.CancelExport:
-              this.IsEnabled = true;
-              return;
-            case FileConflictsTaskDialog.FileConflictsOption.ExportAndReplace:
-              Utils.OriginalNameResolvedName_Map[eachNewFilePath] = eachNewFilePath;
-              break;
-            // Computed again here because the dialog block above is skipped when the option comes
-            // from "for all".
-            case FileConflictsTaskDialog.FileConflictsOption.ExportKeepBoth:
-              string folderOfConflictedFile = Path.GetDirectoryName(eachNewFilePath);
-              string nameOfConflictedFile = Path.GetFileNameWithoutExtension(eachNewFilePath);
-              string extensionOfConflictedFile = Path.GetExtension(eachNewFilePath);
-              string resolvedNameOfExportingFile = string.Empty;
-              for (int idx = 1; idx > 0; idx++)
-              {
-                resolvedNameOfExportingFile =
-                folderOfConflictedFile + "\\" +
-                nameOfConflictedFile + "(" + idx.ToString() + ")" +
-                extensionOfConflictedFile;
-
-                if (File.Exists(resolvedNameOfExportingFile) == false)
-                {
-                  break;
-                }
-              }
-              Utils.OriginalNameResolvedName_Map[eachNewFilePath] = resolvedNameOfExportingFile;
-              break;
-          }
+            Utils.OriginalNameResolvedName_Map[eachNewFilePath] = resolvedNameOfExportingFile;
+            break;
         }
       }
 
@@ -648,18 +643,18 @@ namespace Autodesk.Civil.AeccExportToDwgDgn
     /// Flat list of destination paths for all checked layouts, in tree order. Used only to detect
     /// conflicts before exporting.
     /// </summary>
-    private static List<string> traitsOutputFileNames(ExportViewModel viewModel)
+    private static List<string> GetOutputFileNames(ExportViewModel viewModel)
     {
-      var dgnOutputFileNames = new List<string>();
+      var outputFileNames = new List<string>();
       List<ExportTreeViewItem> drawingNodes = viewModel.ExportLayoutsForBind.ExportLayouts;
       foreach (var eachDrawing in drawingNodes)
       {
-        dgnOutputFileNames.AddRange(MainWindow.traitsOutputFileNamesOfSingleDrawing(eachDrawing, viewModel));
+        outputFileNames.AddRange(MainWindow.GetOutputFileNamesOfSingleDrawing(eachDrawing, viewModel));
       }
-      return dgnOutputFileNames;
+      return outputFileNames;
     }
 
-    private static List<string> traitsOutputFileNamesOfSingleDrawing(
+    private static List<string> GetOutputFileNamesOfSingleDrawing(
         ExportTreeViewItem drawingNode,
         ExportViewModel viewModel)
     {
