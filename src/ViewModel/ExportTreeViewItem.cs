@@ -65,12 +65,11 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.ViewModel
                     {
                         // The child is added as the same object, not a copy, so ticking it in this
                         // view changes the source tree too.
-                        ExportTreeViewItem item = child;
-                        Children.Add(item);
+                        Children.Add(child);
 
-                        if (item._isSelected == true)
+                        if (child._isSelected == true)
                             hasChecked = true;
-                        else if (item._isSelected == false)
+                        else if (child._isSelected == false)
                             hasUnchecked = true;
                     }
                 }

@@ -463,10 +463,10 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.ViewModel
         /// </summary>
         private string GetDetinationFileName(string curDocFileName, string layoutName, string fileExtension)
         {
-            const string spashBankTag = "-";
+            const string layoutSeparator = "-";
 
-            string guessedExportFileName = Path.GetFileNameWithoutExtension(curDocFileName);
-            string normalExportFileName = FileNamePrefix + guessedExportFileName + spashBankTag + layoutName + FileNameSuffix + fileExtension;
+            string drawingName = Path.GetFileNameWithoutExtension(curDocFileName);
+            string normalExportFileName = FileNamePrefix + drawingName + layoutSeparator + layoutName + FileNameSuffix + fileExtension;
             string directoryName = Path.GetDirectoryName(curDocFileName);
 
             string tmpDestination = DestinationFolder;

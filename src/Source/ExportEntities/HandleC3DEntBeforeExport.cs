@@ -323,12 +323,12 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
         /// </summary>
         private void ExplodeDbObjs(DBObjectCollection dbObjs, bool explodeBlockRef, bool eraseOldEntity)
         {
-            AeccDrawOrderInfo drawOrderTable = new AeccDrawOrderInfo(m_btr);
+            AeccDrawOrderInfo drawOrderInfo = new AeccDrawOrderInfo(m_btr);
             foreach (DBObject dbObj in dbObjs)
             {
                 // The base is set per object, so each object's pieces land directly above that
                 // object.
-                drawOrderTable.SetBaseObjId(dbObj.ObjectId);
+                drawOrderInfo.SetBaseObjId(dbObj.ObjectId);
 
                 DBObjectCollection dbCol = Utils.ExplodeEntityAtCurDB(dbObj.ObjectId);
                 for (int j = 0; j < dbCol.Count; ++j)
@@ -347,7 +347,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
 
                 // Moves everything appended since the previous move, including pieces from nested
                 // block references, above the current base.
-                drawOrderTable.MoveAddedEntAboveBaseObj();
+                drawOrderInfo.MoveAddedEntAboveBaseObj();
 
                 if (eraseOldEntity)
                 {
@@ -381,8 +381,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
             }
 
             // Built before any explode, so its starting count excludes the pieces appended below.
-            AeccDrawOrderInfo_continuous drawOrderTable = new AeccDrawOrderInfo_continuous(m_btr);
-            drawOrderTable.SetLastBaseObjId(dbObjIds[dbObjIds.Count - 1]);
+            AeccDrawOrderInfo_continuous drawOrderInfo = new AeccDrawOrderInfo_continuous(m_btr);
+            drawOrderInfo.SetLastBaseObjId(dbObjIds[dbObjIds.Count - 1]);
             
             foreach (ObjectId entId in dbObjIds)
             {
@@ -420,9 +420,9 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
                                 // position, so the point location still survives export.
                                 if (!btrNotEmpty)
                                 {
-                                    DBPoint dbP = new DBPoint(blkRef.Position);
-                                    m_btr.AppendEntity(dbP);
-                                    m_tr.AddNewlyCreatedDBObject(dbP, true);
+                                    DBPoint point = new DBPoint(blkRef.Position);
+                                    m_btr.AppendEntity(point);
+                                    m_tr.AddNewlyCreatedDBObject(point, true);
                                     blkRef.UpgradeOpen();
                                     blkRef.Erase();
                                 }
@@ -439,7 +439,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source.ExportEntities
                 }
             }
             
-            drawOrderTable.MoveAddedEntAboveBaseObj();
+            drawOrderInfo.MoveAddedEntAboveBaseObj();
         }
     }
 
