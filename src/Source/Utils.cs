@@ -222,8 +222,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
                     // contains '=' is ignored.
                     if (arrStr.Length == 2)
                     {
-                        string dwsPath = arrStr[1].Trim();
-                        return dwsPath;
+                        return arrStr[1].Trim();
                     }
                 }
             }
@@ -238,9 +237,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
         }
         internal static string PathAppendSlashOnNeeded(string sPath)
         {
-            // Adds a trailing backslash only when it is missing; the result is returned, and the
-            // caller's string is left unchanged.
-            return sPath += sPath.EndsWith(SlashChar) ? "" : SlashChar;
+            // Adds a trailing backslash only when it is missing.
+            return sPath + (sPath.EndsWith(SlashChar) ? "" : SlashChar);
         }
         /// <summary>
         /// the path of file C3DDGNSetups.ini
@@ -1335,11 +1333,11 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.Source
             // A name with no backslash, or whose folder does not exist, is rejected before the
             // syntax check.
             if (iIndex < 0)
-                return bRet = false;
+                return false;
             string p = sFileName.Substring(0, iIndex);
             DirectoryInfo dirInfo = new DirectoryInfo(p);
             if (!dirInfo.Exists)
-                return bRet = false;
+                return false;
             try
             {
                 // Constructing a FileInfo checks only the path syntax; the file itself need not

@@ -36,9 +36,8 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.View
         /// <returns>The FolderReadonlyOption indicating what the user has chosen to do.</returns>
         public FolderReadonlyOption ShowDialog()
         {
-            // Owning the dialog by the main window's handle keeps it above that window. mainWind
-            // must be a WPF Window or the cast throws.
-            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper((System.Windows.Window)ExtensionApplication.mainWind);
+            // Owning the dialog by the main window's handle keeps it above that window.
+            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(ExtensionApplication.mainWind);
 
             int returnValue = this.Show(helper.Handle);
             // Only button id 1001 means skip the affected files; any other result, including

@@ -523,8 +523,7 @@ namespace Autodesk.Civil.AeccExportToDwgDgn.ViewModel
             }
             else
             {
-                System.Exception exp = new System.Exception("Error parameters in the GetSubFolderString method");
-                throw exp;
+                throw new System.Exception("Error parameters in the GetSubFolderString method");
             }
         }
 
